@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using ArchitectureLayer.Architecture;
-using ArchitectureLayer.Loggers;
 using ArchitectureLayer.Services;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Architecture;
 using FunctionsManager.Architecture;
 using DD.FM;
-using DD.FM.Architecture;
 using DD.ProtMgr.Architecture;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Model;
@@ -329,8 +327,8 @@ namespace Atv32FactorySettings
                             ATV32ParametersManagerBrick ps3Brick = (ATV32ParametersManagerBrick)pmBrick;
                             // If consistency cannot be disabled, the read-back is skipped and
                             // m_bResult keeps the value from the reset steps. Otherwise the
-                            // read-back result replaces m_bResult rather than being combined with
-                            // it.
+                            // read-back runs and its result is combined with m_bResult, so a
+                            // failed reset still returns false.
                             if (ps3Brick.DisableConsistency())
                             {
                                 try
@@ -339,7 +337,7 @@ namespace Atv32FactorySettings
                                     Thread.Sleep(3000);
                                     // The 3000 ms pause gives a pending configuration task time to
                                     // run before values are read back.
-                                    this.m_bResult = UpdateInconsistentParameterValues();
+                                    this.m_bResult = UpdateInconsistentParameterValues() && this.m_bResult;
                                 }
                                 finally
                                 {
