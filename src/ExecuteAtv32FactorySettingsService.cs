@@ -609,7 +609,7 @@ namespace Atv32FactorySettings
             ChangedParameters.Clear();
 
             // Calculate the number of packet to send to get the parameters
-            int nber = paramsList.Count / READ_NON_CONSECUTIVE_NBER_PARAM_MAX + 1;
+            int nber = (paramsList.Count + READ_NON_CONSECUTIVE_NBER_PARAM_MAX - 1) / READ_NON_CONSECUTIVE_NBER_PARAM_MAX;
 
             // For each packet
             for (ushort iPacket = 0; iPacket < nber; iPacket++)
@@ -814,16 +814,19 @@ namespace Atv32FactorySettings
                     {
                         // The customized path writes FCS and KEY, resets personalized parameters,
                         // resets the brick to factory settings, and removes the ATV Logic program
-                        // when one was found earlier. A failed removal returns false and skips the
-                        // copies below. The finally still re-enables consistency.
+                        // when one was found earlier. A failed reset or removal returns false and
+                        // skips the copies below. The finally still re-enables consistency.
                         if (CGTY_Attribute.AsString() == "CUS")
                         {
                             WriteFCSParamSCH(64);
                             
                             WriteKEYParamSCH();
                             ResetPersonalizedParameters();
-                            // Its return value is not checked.
-                            ResetFactorySetting(ps3Brick);
+                            // A failed reset keeps its error message.
+                            if (ResetFactorySetting(ps3Brick) == false)
+                            {
+                                return false;
+                            }
                             if (bATVLogicProgExists)
                             {
                                 if ((bool)((object[])this.kernel.ServicesManager.ExecuteInternalService("AtvLogicRemoveAll", new object[] { null }))[0] == false)
@@ -879,6 +882,7 @@ namespace Atv32FactorySettings
             {
                 bStatus = false;
                 m_ErrorMessage = ATV32ExeFactorySettings.Properties.Resources.ErrorZallanex;
+                messageType = DialogMessageType.MESSAGE_ERROR;
             }
             return bStatus;
         }

@@ -122,6 +122,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ACustomizedDriveWhoseResetFailsGetsTheErrorMessage()
+        {
+            // FAC holds a parameter that RAM lacks, so the brick's reset to factory settings throws.
+            XElement model = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceParameters.xml"));
+            model.Elements("Configuration").Single(c => (string)c.Attribute("id") == "FAC")
+                .Add(new XElement("Parameter", new XAttribute("id", "OLD"), new XAttribute("Value", 1)));
+            string file = Path.GetTempFileName();
+            model.Save(file);
+            Host host = new Host(false, false, false, false, "CUS", "-1", file);
+            List<string> seen;
+
+            Assert.False(Run(host, out seen, "Continue", "All parameters+OK", "OK"));
+
+            Assert.Equal(Resources.ErrorZallanex, seen.Last());
+        }
+
+        [Fact]
         public void AnOemDriveGetsItsFcsAndLosesItsPersonalization()
         {
             Host host = new Host(false, false, false, false, "OEM", "-1");
