@@ -242,23 +242,23 @@ namespace Atv32FactorySettings
                 {
                     if ((mptsAttribute.AsString() == MPTS_None) || (mptsAttribute.AsString() == MPTS_FactorySettingsValue))
                     {
-                        object[] res1 = functionManager.DisplayComplexDialogBoxNoBorder("SafetyScreenId", new object[] { "Standard" });
-                        if (res1 != null)
+                        object[] safetyScreenResult = functionManager.DisplayComplexDialogBoxNoBorder("SafetyScreenId", new object[] { "Standard" });
+                        if (safetyScreenResult != null)
                         {
                             // The dialog returns "1" in its first element when the user clicks
                             // Continue; anything else cancels.
-                            string extraBundled = res1[0].ToString();
-                            if (extraBundled == "1") // User has click on Continue for standalone drive safety message
+                            string safetyScreenChoice = safetyScreenResult[0].ToString();
+                            if (safetyScreenChoice == "1") // User has click on Continue for standalone drive safety message
                                 bChoiceOk = true;
                         }
 
                     } else
                     {
-                        object[] res1 = functionManager.DisplayComplexDialogBoxNoBorder("SafetyScreenId", new object[] { "Bundle" });
-                        if (res1 != null)
+                        object[] safetyScreenResult = functionManager.DisplayComplexDialogBoxNoBorder("SafetyScreenId", new object[] { "Bundle" });
+                        if (safetyScreenResult != null)
                         {
-                            string extraBundled = res1[0].ToString();
-                            if (extraBundled == "1") // User has click on Continue for dedicated card safety message
+                            string safetyScreenChoice = safetyScreenResult[0].ToString();
+                            if (safetyScreenChoice == "1") // User has click on Continue for dedicated card safety message
                                 bChoiceOk = true;
                             
                         }
