@@ -908,7 +908,7 @@ namespace Atv32FactorySettings
             // 1, and the label and unit text to empty.
             int iGroupsNumber = 15;
 
-            IList<IGroup> groupsPasonalized = new List<IGroup>();
+            IList<IGroup> groupsPersonalized = new List<IGroup>();
             // The local pmBrick hides the field of the same name.
             ParametersManagerBrick pmBrick = null;
 
@@ -927,18 +927,18 @@ namespace Atv32FactorySettings
                     IGroup gr = model.GetGroup(sPersonalParamGr + index);
 
                     //Save group
-                    groupsPasonalized.Add(gr);
+                    groupsPersonalized.Add(gr);
                 }
 
                 for (int i = 0; i < iGroupsNumber; i++)
                 {
-                    groupsPasonalized[i].GetParameter(sAirmParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
-                    groupsPasonalized[i].GetParameter(sClabParamGr).GetAttribute(sCustAttr).ChangeFrom(this, "");
-                    groupsPasonalized[i].GetParameter(sCuniParamGr).GetAttribute(sCustAttr).ChangeFrom(this, "");
-                    groupsPasonalized[i].GetParameter(sAkmtParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 1);
-                    groupsPasonalized[i].GetParameter(sAkmlParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 1);
-                    groupsPasonalized[i].GetParameter(sAkpfParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
-                    groupsPasonalized[i].GetParameter(sCunitParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
+                    groupsPersonalized[i].GetParameter(sAirmParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
+                    groupsPersonalized[i].GetParameter(sClabParamGr).GetAttribute(sCustAttr).ChangeFrom(this, "");
+                    groupsPersonalized[i].GetParameter(sCuniParamGr).GetAttribute(sCustAttr).ChangeFrom(this, "");
+                    groupsPersonalized[i].GetParameter(sAkmtParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 1);
+                    groupsPersonalized[i].GetParameter(sAkmlParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 1);
+                    groupsPersonalized[i].GetParameter(sAkpfParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
+                    groupsPersonalized[i].GetParameter(sCunitParamGr).GetAttribute(sCustAttr).ChangeFrom(this, 0);
                 }
             }
 
